@@ -1,5 +1,5 @@
 // Stand-in for the running Lync client: its state is the plain text file named by the environment
-// variable LYNC_CLIENT_STATE, read on each GetClient() and written before each callback. Without the
+// variable LYNC_CLIENT_STATE, read on each GetClient() and GetAutomation() and written before each callback. Without the
 // file no client is running. Lines are key=value: user, availability, activity, note (locale id,
 // a space, the text), published, then per [conversation]: modality, participant, message.
 using System;
