@@ -23,12 +23,12 @@ namespace m_plugin_launcher
                 {
                     commandline += " ";
                     commandline += arg;
-                    arg.TrimStart(new char[] { '"' });
-                    arg.TrimEnd(new char[] { '"' });
-                    if (arg.StartsWith("sip:"))
+                    String unquoted = arg.TrimStart(new char[] { '"' });
+                    unquoted = unquoted.TrimEnd(new char[] { '"' });
+                    if (unquoted.StartsWith("sip:"))
                     {
                         // A later sip: argument replaces an earlier one.
-                        contacts = arg.Substring("sip:".Length);
+                        contacts = unquoted.Substring("sip:".Length);
                     }
                 }
             }
@@ -61,6 +61,7 @@ namespace m_plugin_launcher
                 if (lyncPath.Length > 0)
                 {
                     lyncPath = lyncPath.ToLower();
+                    lyncPath = lyncPath.TrimStart(new char[] { '"' });
                     int pos = lyncPath.LastIndexOf("lync.exe");
                     lyncPath = pos >= 0 ? lyncPath.Substring(0, pos + "lync.exe".Length) : "";
                 }

@@ -76,19 +76,23 @@ namespace m_plugin_launcher.Tests
 
         // /SIPCall
 
-        [Fact]
-        public void SIPCall_StartsVideoConversationThroughAutomation()
+        [Theory]
+        [InlineData("sip:a@example.com,b@example.com")]
+        [InlineData("'\"sip:a@example.com,b@example.com\"'")]
+        public void SIPCall_StartsVideoConversationThroughAutomation(String sipArgument)
         {
-            Assert.Equal(0, Run("/SIPCall conf-1 sip:a@example.com,b@example.com"));
+            Assert.Equal(0, Run("/SIPCall conf-1 " + sipArgument));
             Assert.Contains("modality=Video\nparticipant=sip:me@example.com\nparticipant=a@example.com\nparticipant=b@example.com\n", ReadState());
         }
 
-        [Fact]
-        public void SIPCall_WithoutClient_StartsTheClientNamedInTheRegistry()
+        [Theory]
+        [InlineData("{0}/lync.exe,-1")]
+        [InlineData("&quot;{0}/lync.exe&quot;,-1")]
+        public void SIPCall_WithoutClient_StartsTheClientNamedInTheRegistry(String iconValue)
         {
             String key = Path.Combine(dir, ".mono/registry/CurrentUser/software/classes/sip/defaulticon");
             Directory.CreateDirectory(key);
-            File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"\" type=\"string\">" + dir + "/lync.exe,-1</value></values>");
+            File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"\" type=\"string\">" + String.Format(iconValue, dir) + "</value></values>");
             String script = Path.Combine(dir, "lync.exe");
             String recorded = Path.Combine(dir, "args.txt");
             File.WriteAllText(script, "#!/bin/sh\necho \"$@\" > " + recorded + ".tmp && mv " + recorded + ".tmp " + recorded + "\n");
