@@ -39,6 +39,7 @@ namespace m_plugin_launcher
                     SIPCallHandler handler = new SIPCallHandler();
                     handler.ParseCommandLine(args);
                     handler.Action();
+                    GC.KeepAlive(mutex);
                     break;
                 }
                 else if (opt == "/ChgStatus")

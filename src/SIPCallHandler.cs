@@ -89,7 +89,10 @@ namespace m_plugin_launcher
             String value;
             try
             {
-                value = Registry.CurrentUser.OpenSubKey(path).GetValue(name).ToString();
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(path))
+                {
+                    value = key.GetValue(name).ToString();
+                }
             }
             catch (Exception e)
             {
