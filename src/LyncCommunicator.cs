@@ -68,7 +68,7 @@ namespace m_plugin_launcher
                     {
                         // The host is left out so that a conversation matches when it has only the
                         // requested contacts.
-                        String name = (p as Participant).Contact.Uri;
+                        String name = p.Contact.Uri;
                         if (name != host)
                         {
                             convContactList.Add(name);
@@ -172,9 +172,7 @@ namespace m_plugin_launcher
                 }
                 else
                 {
-                    Microsoft.Lync.Model.ContactAvailability lyncAvailability;
-                    object sts= _client.Self.Contact.GetContactInformation(ContactInformationType.Availability);
-                    lyncAvailability = (Microsoft.Lync.Model.ContactAvailability)sts;
+                    Microsoft.Lync.Model.ContactAvailability lyncAvailability = (Microsoft.Lync.Model.ContactAvailability)_client.Self.Contact.GetContactInformation(ContactInformationType.Availability);
                     string ActivityString = _client.Self.Contact.GetContactInformation(ContactInformationType.Activity).ToString();
                     List<object> ps = (List<object>)_client.Self.Contact.GetContactInformation(ContactInformationType.Notes);
                     // Only English (1033) notes are compared with the meeting text.
@@ -232,7 +230,7 @@ namespace m_plugin_launcher
             try
             {
                 this._client = LyncClient.GetClient();
-                Object status = _client.Self.Contact.GetContactInformation(ContactInformationType.Availability); ;
+                Object status = _client.Self.Contact.GetContactInformation(ContactInformationType.Availability);
                 lyncAvailability = (Microsoft.Lync.Model.ContactAvailability)status;
                 bRes = true;
             }

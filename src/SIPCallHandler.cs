@@ -44,8 +44,7 @@ namespace m_plugin_launcher
                 while (!communicator.Done)
                 {
                     System.Threading.Thread.Sleep(500);
-                    DateTime t = DateTime.Now;
-                    TimeSpan ts = t.Subtract(t1);
+                    TimeSpan ts = DateTime.Now.Subtract(t1);
                     if (ts.TotalSeconds > 20)
                     {
                         break;
