@@ -113,9 +113,9 @@ namespace m_plugin_launcher
         {
             try
             {
-                Automation _automation = LyncClient.GetAutomation();
+                Automation automation = LyncClient.GetAutomation();
 
-                if (_automation != null)
+                if (automation != null)
                 {
                     Dictionary<AutomationModalitySettings, object> mediaConfigurations = new Dictionary<AutomationModalitySettings, object>();
                     List<String> contactList = new List<String>();
@@ -123,7 +123,7 @@ namespace m_plugin_launcher
                     {
                         contactList.Add(c);
                     }
-                    _automation.BeginStartConversation(AutomationModalities.Video, contactList, mediaConfigurations, AVCallback, null);
+                    automation.BeginStartConversation(AutomationModalities.Video, contactList, mediaConfigurations, AVCallback, null);
                     
 
                     return true;

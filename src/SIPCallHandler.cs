@@ -75,7 +75,7 @@ namespace m_plugin_launcher
                 // Nothing is started when no path is found.
                 if (lyncPath.Length > 0)
                 {
-                    ExcuteApp(lyncPath, commandline);
+                    ExecuteApp(lyncPath, commandline);
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace m_plugin_launcher
             return value;
         }
 
-        static void ExcuteApp(String exe, String arguments)
+        static void ExecuteApp(String exe, String arguments)
         {
             ProcessStartInfo procInfo = new ProcessStartInfo();
             procInfo.FileName = exe;
